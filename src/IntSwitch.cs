@@ -4,7 +4,7 @@ using System.Reflection;
 namespace GalveTix.DrabeTo
 {
 	/// <summary>
-	/// Integer switch; its value pattern takes the rest of the match after the switch name.
+	/// Integer switch; its value pattern takes the one word after the switch name.
 	/// </summary>
 	public class IntSwitch : CommandSwitch
 	{
@@ -24,7 +24,7 @@ namespace GalveTix.DrabeTo
 		{
 			// The pattern starts with ")" because it is appended after an opening group that the
 			// base class builds.
-			valuePattern = @")((?<value>.+))";
+			valuePattern = @")((?<value>\S+))";
 			Value = 0;
 			typeName = "Integer";
 		}

@@ -20,7 +20,7 @@ namespace GalveTix.DrabeTo
 		{
 			// The value is optional: either a quoted string or one non-space word. Example: -db
 			// "My Db" gives My Db.
-			valuePattern = @")(((?:"")(?<value>.+)(?:""))|(?<value>\S+)){0,1}";
+			valuePattern = @")(((?:"")(?<value>.+?)(?:""))|(?<value>\S+)){0,1}";
 			switchValue = "";
 			typeName = "<name>";
 		}
