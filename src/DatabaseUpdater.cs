@@ -41,7 +41,8 @@ namespace GalveTix.DrabeTo
 				try
 				{
 					ChangeWorkingDirectory();
-					if (UpdateSteps.Load(switches.InputFileName))
+					success = UpdateSteps.Load(Path.GetFileName(switches.InputFileName));
+					if (success)
 					{
 						SqlConnection sqlConnection = null;
 						success = CreateSQLConnection(out sqlConnection);
