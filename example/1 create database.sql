@@ -1,0 +1,4 @@
+SET @valviNiaName = 'GalveTix'
+GO
+EXECUTE IMMEDIATE CONCAT('CREATE DATABASE IF NOT EXISTS [', @valviNiaName, ']');
+GO
