@@ -11,11 +11,11 @@ if ! command -v mariadbd >/dev/null; then
 	DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server
 fi
 
-if ! mariadb-admin ping --silent 2>/dev/null; then
+if ! mariadb-admin ping --silent >/dev/null 2>&1; then
 	mkdir -p /run/mysqld
 	chown mysql:mysql /run/mysqld
 	setsid nohup mariadbd --user=mysql >bin/mariadb.log 2>&1 < /dev/null &
-	for i in $(seq 60); do mariadb-admin ping --silent 2>/dev/null && break; sleep 1; done
+	for i in $(seq 60); do mariadb-admin ping --silent >/dev/null 2>&1 && break; sleep 1; done
 fi
 
 mariadb -e "CREATE USER IF NOT EXISTS 'drabeto'@'localhost' IDENTIFIED BY 'drabeto';
