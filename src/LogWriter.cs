@@ -44,10 +44,7 @@ namespace GalveTix.DrabeTo
 
 		public void Outdent()
 		{
-			if (m_IndentLevel > 0)
-			{
-				m_IndentLevel--;
-			}
+			m_IndentLevel--;
 		}
 
 		/// <summary>
