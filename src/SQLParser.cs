@@ -24,11 +24,11 @@ namespace GalveTix.DrabeTo
 
 				while ((line = reader.ReadLine()) != null)
 				{
-					// Test if SQL scrip switches databases:
-					Match matchGalveTixDBCommand = Regex.Match(line, @"(USE)\s+\[?(GalveTix)\]?.*", RegexOptions.IgnoreCase);
-					Match matchFNMPDataWarehouseDBCmd = Regex.Match(line, @"(USE)\s+\[?(FNMPDataWarehouse)\]?.*", RegexOptions.IgnoreCase);
-					Match matchGalveTixDBName = Regex.Match(line, @"SET @valviNiaName = 'GalveTix'", RegexOptions.IgnoreCase);
-					Match matchFNMPDataWarehouseDBName = Regex.Match(line, @"SET @valviNiaName = 'FNMPDataWarehouse'", RegexOptions.IgnoreCase);
+					// Test if SQL scrip switches databases: the whole line must be the switch to a default name.
+					Match matchGalveTixDBCommand = Regex.Match(line, @"^\s*(USE)\s+(\[GalveTix\]|GalveTix)\s*;?\s*(--.*)?$", RegexOptions.IgnoreCase);
+					Match matchFNMPDataWarehouseDBCmd = Regex.Match(line, @"^\s*(USE)\s+(\[FNMPDataWarehouse\]|FNMPDataWarehouse)\s*;?\s*(--.*)?$", RegexOptions.IgnoreCase);
+					Match matchGalveTixDBName = Regex.Match(line, @"^\s*SET @valviNiaName = 'GalveTix'\s*;?\s*(--.*)?$", RegexOptions.IgnoreCase);
+					Match matchFNMPDataWarehouseDBName = Regex.Match(line, @"^\s*SET @valviNiaName = 'FNMPDataWarehouse'\s*;?\s*(--.*)?$", RegexOptions.IgnoreCase);
 
 					if (matchGalveTixDBCommand.Success || matchFNMPDataWarehouseDBCmd.Success)
 					{

@@ -99,11 +99,11 @@ namespace GalveTix.DrabeTo.Tests
 		{
 			DatabaseUpdateCommandLineSwitches.GetInstance().DatabaseName = "Cust]o'mer";
 			string script = Path.Combine(Path.GetTempPath(), "drabeto parser " + Guid.NewGuid() + ".sql");
-			File.WriteAllText(script, "use GalveTix\nSELECT 1;\n go \nUSE [FNMPDataWarehouse]\nSET @valviNiaName = 'GalveTix'\nGOTO done\nGo\n");
+			File.WriteAllText(script, "use GalveTix\nUSE GalveTixArchive\n-- SET @valviNiaName = 'GalveTix'\nSELECT 1;\n go \nUSE [FNMPDataWarehouse]\nSET @valviNiaName = 'GalveTix'\nGOTO done\nGo\n");
 
 			StringCollection batches = SQLParser.SplitFileIntoSQLStatements(script);
 			string n = Environment.NewLine;
-			Assert.Equal(new[] { "USE [Cust]]o'mer];" + n + "SELECT 1;" + n, "USE [Cust]]o'mer];" + n + "SET @valviNiaName = 'Cust]o''mer'" + n + "GOTO done" + n }, batches.Cast<string>());
+			Assert.Equal(new[] { "USE [Cust]]o'mer];" + n + "USE GalveTixArchive" + n + "-- SET @valviNiaName = 'GalveTix'" + n + "SELECT 1;" + n, "USE [Cust]]o'mer];" + n + "SET @valviNiaName = 'Cust]o''mer'" + n + "GOTO done" + n }, batches.Cast<string>());
 		}
 	}
 }
