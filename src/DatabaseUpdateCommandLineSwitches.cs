@@ -1,5 +1,4 @@
 using System;
-using GalveTix.DrabeTo;
 using System.IO;
 using GalveTix.DrabeTo.Properties;
 
@@ -103,29 +102,29 @@ namespace GalveTix.DrabeTo
 		{
 			get
 			{
-				string p_SQLConnectionString = "";
+				string connectionString = "";
 
                 // Pooling is off, so closing the connection ends its server session.
-                p_SQLConnectionString = "Server=" + SQLServerName + ";" + 
+                connectionString = "Server=" + SQLServerName + ";" + 
 						"Pooling=false;" + 
 						"Database=master;";
 				// Any value other than "WindowsNT" falls back to SQL Server authentication with a
 				// user ID.
 				if (SQLAuthenticationType == "WindowsNT")
 				{
-					p_SQLConnectionString += "Trusted_Connection=yes;";
+					connectionString += "Trusted_Connection=yes;";
 				}
 				else
 				{
-					p_SQLConnectionString += "User ID=" + SQLUserName + ";";
+					connectionString += "User ID=" + SQLUserName + ";";
 					// When no password is given, the Password key is left out of the string.
 					if (SQLUserPassword != null)
 					{
-						p_SQLConnectionString += "Password=" + SQLUserPassword + ";";
+						connectionString += "Password=" + SQLUserPassword + ";";
 					}
 				}
 				
-				return p_SQLConnectionString;
+				return connectionString;
 			}
 		}
 

@@ -30,11 +30,11 @@ namespace GalveTix.DrabeTo
         public bool Execute(string[] p_CommandLineArgs, TextWriter p_StandardOutput, TextWriter p_StandardError)
         {
 			bool success = true;
-            string p_CommandLine = reconstructCommandLine(p_CommandLineArgs);
+            string commandLine = reconstructCommandLine(p_CommandLineArgs);
 
 			// The rebuilt line starts with a space, which the parser keeps because the program
 			// name is not included.
-			success = switches.ParseCommandLine(p_CommandLine);
+			success = switches.ParseCommandLine(commandLine);
 
             if (success && !switches.Help)
             {
@@ -108,7 +108,7 @@ namespace GalveTix.DrabeTo
 			{
 
 				// Removes an ODBC-style driver key that SqlConnection would not accept.
-				connectionString = System.Text.RegularExpressions.Regex.Replace(connectionString, "Driver={SQL Server};", "", RegexOptions.IgnoreCase);
+				connectionString = Regex.Replace(connectionString, "Driver={SQL Server};", "", RegexOptions.IgnoreCase);
                 try
                 {
 					p_SqlConnection = new SqlConnection(connectionString);
