@@ -57,22 +57,17 @@ namespace GalveTix.DrabeTo
 							}
 							else
 							{
-								// Both tests compare against the same empty string;
-								// blank-line-only text still counts as a batch.
-								if ((statementBuilder.ToString() != "")
-									&& (statementBuilder.ToString() != string.Empty))
+								// Blank-line-only text still counts as a batch.
+								if (statementBuilder.ToString() != string.Empty)
 								{
-									{
-										sqlStatements.Add(statementBuilder.ToString());
-									}
+									sqlStatements.Add(statementBuilder.ToString());
 								}
 								statementBuilder = new StringBuilder();
 							}
 						}
 					}
 				}
-				if ((statementBuilder.ToString() != "")
-					&& (statementBuilder.ToString() != string.Empty))
+				if (statementBuilder.ToString() != string.Empty)
 				{
 					sqlStatements.Add(statementBuilder.ToString());
 				}
