@@ -112,19 +112,17 @@ namespace GalveTix.DrabeTo
 			}
 			reader.Close();
 			command.Parameters.Clear();
+			LogFile.WriteLine(Resources.FoundConnectionCount, processes.Count);
+			foreach (DictionaryEntry process in processes)
 			{
-				LogFile.WriteLine(Resources.FoundConnectionCount, processes.Count);
-				foreach (DictionaryEntry process in processes)
-				{
-					LogFile.WriteLine(Resources.KillConnection, process.Value);
-					command.CommandText = "kill " + process.Key;
-					command.ExecuteNonQuery();
-				}
-				LogFile.WriteLine("");
-				// Doubling "]" keeps a name containing a bracket inside the quoted identifier.
-				command.CommandText = "use [" + DatabaseName.Replace("]", "]]") + "]";
+				LogFile.WriteLine(Resources.KillConnection, process.Value);
+				command.CommandText = "kill " + process.Key;
 				command.ExecuteNonQuery();
 			}
+			LogFile.WriteLine("");
+			// Doubling "]" keeps a name containing a bracket inside the quoted identifier.
+			command.CommandText = "use [" + DatabaseName.Replace("]", "]]") + "]";
+			command.ExecuteNonQuery();
 		}
 
         private bool ParseXMLForUpdateSteps(XmlDocument xmlDoc)
